@@ -142,6 +142,35 @@ namespace P2P.Server
         {
         }
 
+        private void RecvThreadProc()
+        {
+            while (true)
+            {
+                IPEndPoint remoteEP = null;
+                byte[] buffer = server.Receive(ref remoteEP);
+                Packet packet = (Packet)UtilityHelper.Deserialize(buffer);
+
+                switch (packet.GetCommandType())
+                {
+                    case Command.MSG_USERLOGIN:
+                        ProcUserLoginMsg(packet, remoteEP);
+                        break;
+                    case Command.MSG_GETUSERLIST:
+                        ProcGetUserListMsg(packet, remoteEP);
+                        break;
+                    case Command.MSG_P2PCONNECT:
+                        ProcP2PConnectMsg(packet, remoteEP);
+                        break;
+                    case Command.MSG_USERLOGOUT:
+                        ProcUserLogoutMsg(packet, remoteEP);
+                        break;
+                    case Command.MSG_USERACTIVEQUERY:
+                        ProcUserActiveQueryMsg(packet, remoteEP);
+                        break;
+                }
+            }
+        }
+
         private void printf(string format, params string[] arg)
         {
             Console.WriteLine(format, arg);
