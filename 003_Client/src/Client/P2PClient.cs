@@ -93,7 +93,7 @@ namespace P2P.Client
             if (bLogin)
             {
                 var user = userList.SingleOrDefault(c => c.UserName == UserName);
-                   var result= NAT.DeletePortMapping(user.P2PAddress.Port, ProtocolType.Udp);
+                   var result= user.P2PAddress != null && NAT.DeletePortMapping(user.P2PAddress.Port, ProtocolType.Udp);
                 if (result) printf("Port unmapping successed!");
                 var packet = new UserLogoutPacket(UserName);
                 var bytes = UtilityHelper.Serialize(packet);
@@ -142,7 +142,7 @@ namespace P2P.Client
         //Send packet to peerClient
         private bool SendMessageTo(string toUserName, Packet packet)
         {
-            var reqUser = userList.Single(c => c.UserName == toUserName);
+            var reqUser = userList.SingleOrDefault(c => c.UserName == toUserName);
             if (reqUser == null) return false;
             ReceivedACK = false;
             for (int i = 0; i < MAXRETRY; ++i)
@@ -437,14 +437,7 @@ namespace P2P.Client
                         if (cmd.Length > 2)
                         {
                             string reqUserName = cmd[1];
-                            string message = "";
-                            for (int i = 2; i < cmd.Length; i++)
-                            {
-                                if (cmd[i] == "")
-                                    message += " ";
-                                else
-                                    message += cmd[i];
-                            }
+                            string message = string.Join(" ", cmd, 2, cmd.Length - 2);
                             var packet = new TextPacket(reqUserName, message);
                             if (SendMessageTo(reqUserName, packet))
                             {
@@ -459,14 +452,7 @@ namespace P2P.Client
                         if ((cmd.Length > 2))
                         {
                             string reqUserName = cmd[1];
-                            string filePath = "";
-                            for (int i = 2; i < cmd.Length; i++)
-                            {
-                                if (cmd[i] == "")
-                                    filePath += " ";
-                                else
-                                    filePath += cmd[i];
-                            }
+                            string filePath = string.Join(" ", cmd, 2, cmd.Length - 2);
 
                             var packet = new FileStreamPacket(reqUserName, filePath);
                             if (SendMessageTo(reqUserName, packet))
