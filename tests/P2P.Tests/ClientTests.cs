@@ -1,0 +1,180 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using P2P.Client;
+using P2P.Server;
+using Xunit;
+
+namespace P2P.Tests
+{
+    /// <summary>
+    /// The client's commands against the real server on 127.0.0.1, both printing to one console
+    /// </summary>
+    public class ClientTests : IDisposable
+    {
+        private readonly TextWriter consoleOut = Console.Out;
+        private readonly StringWriter output = new StringWriter();
+        private readonly TextWriter console;
+        private readonly P2PServer server = new P2PServer();
+        private readonly List<P2PClient> clients = new List<P2PClient>();
+
+        public ClientTests()
+        {
+            console = TextWriter.Synchronized(output);
+            Console.SetOut(console);
+            server.Start();
+        }
+
+        public void Dispose()
+        {
+            foreach (var client in clients)
+                client.Dispose();
+            server.Stop();
+            Console.SetOut(consoleOut);
+        }
+
+        private string Output
+        {
+            get { lock (console) return output.ToString(); }
+        }
+
+        private P2PClient Login(string userName)
+        {
+            var client = new P2PClient("127.0.0.1");
+            clients.Add(client);
+            client.Login(userName);
+            return client;
+        }
+
+        private ProgramRun LoginProgram(string userName)
+        {
+            var run = new ProgramRun("Client.exe");
+            run.Type("127.0.0.1");
+            run.Type(userName);
+            Assert.True(ProgramRun.Until(() => run.Output.Contains("Login P2P Server Success!")));
+            return run;
+        }
+
+        [Fact]
+        public void LoginIsWelcomedAndAnnounced()
+        {
+            Login("alice");
+
+            Assert.Contains("has an user login: alice", Output);
+            Assert.Contains("Login P2P Server Success!", Output);
+            Assert.Contains("alice,Welcome to P2PDemo world.", Output);
+        }
+
+        [Fact]
+        public void GetuListsTheLoggedInUsers()
+        {
+            var alice = Login("alice");
+            Login("bob");
+
+            alice.PaserCommand("getu");
+
+            Assert.Contains("Have 2 Users Logined.", Output);
+            Assert.Contains("Username: bob, IP:127.0.0.1", Output);
+        }
+
+        [Fact]
+        public void SendPassesTheTextAsTypedPeerToPeer()
+        {
+            var alice = Login("alice");
+            Login("bob");
+
+            alice.PaserCommand("send bob hello  world");
+
+            Assert.Contains("127.0.0.1(alice) wants to p2p bob", Output);
+            Assert.Contains("Receive a message: hello  world" + Environment.NewLine, Output);
+            Assert.Contains("Send OK!", Output);
+        }
+
+        [Fact]
+        public void LongSendArrivesWholeInPieces()
+        {
+            var alice = Login("alice");
+            Login("bob");
+            string text = string.Concat(Enumerable.Range(0, 9000).Select(i => (i % 10) + "abcd"));
+
+            alice.PaserCommand("send bob " + text);
+
+            Assert.Contains("--SeqNo:2--", Output);
+            Assert.Contains("Receive a message: " + text + Environment.NewLine, Output);
+            Assert.Contains("Send OK!", Output);
+        }
+
+        [Fact]
+        public void SendfileWritesTheFileAsPathTmp()
+        {
+            var alice = Login("alice");
+            Login("bob");
+            string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+            string path = Path.Combine(dir, "my notes.bin");
+            var data = new byte[100000];
+            new Random(1).NextBytes(data);
+            Directory.CreateDirectory(dir);
+            try
+            {
+                File.WriteAllBytes(path, data);
+
+                alice.PaserCommand("sendfile bob " + path);
+
+                Assert.Contains("Send File OK!", Output);
+                Assert.Equal(data, File.ReadAllBytes(path + ".tmp"));
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
+        }
+
+        [Fact]
+        public void SendToAUserNotLoggedInFailsAndTheClientGoesOn()
+        {
+            var alice = Login("alice");
+
+            alice.PaserCommand("send carol hi");
+            alice.PaserCommand("getu");
+
+            Assert.Contains("Send Failed!", Output);
+            Assert.Contains("Have 1 Users Logined.", Output);
+        }
+
+        [Fact]
+        public void UnknownCommandIsReported()
+        {
+            Login("alice").PaserCommand("bogus 1");
+
+            Assert.Contains("Unknown command bogus 1", Output);
+        }
+
+        [Fact]
+        public void ExitAfterAMessageLogsOutAndEndsTheClient()
+        {
+            var alice = Login("alice");
+            using (var bob = LoginProgram("bob"))
+            {
+                alice.PaserCommand("send bob hi");
+                Assert.True(ProgramRun.Until(() => bob.Output.Contains("Receive a message: hi")));
+
+                Assert.Equal(0, bob.Exit());
+                Assert.Contains("Port unmapping successed!", bob.Output);
+            }
+            Assert.True(ProgramRun.Until(() => Output.Contains("has an user logout: bob")));
+            alice.PaserCommand("getu");
+            Assert.Contains("Have 1 Users Logined.", Output);
+        }
+
+        [Fact]
+        public void ExitRightAfterLoginLogsOutAndEndsTheClient()
+        {
+            using (var carol = LoginProgram("carol"))
+            {
+                Assert.Equal(0, carol.Exit());
+            }
+            Assert.True(ProgramRun.Until(() => Output.Contains("has an user logout: carol")));
+        }
+    }
+}
