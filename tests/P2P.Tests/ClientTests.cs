@@ -159,7 +159,7 @@ namespace P2P.Tests
                 alice.PaserCommand("send bob hi");
                 Assert.True(ProgramRun.Until(() => bob.Output.Contains("Receive a message: hi")));
 
-                Assert.Equal(0, bob.Exit());
+                Assert.Equal(0, bob.Exit("exit"));
                 Assert.Contains("Port unmapping successed!", bob.Output);
             }
             Assert.True(ProgramRun.Until(() => Output.Contains("has an user logout: bob")));
@@ -172,7 +172,7 @@ namespace P2P.Tests
         {
             using (var carol = LoginProgram("carol"))
             {
-                Assert.Equal(0, carol.Exit());
+                Assert.Equal(0, carol.Exit("exit"));
             }
             Assert.True(ProgramRun.Until(() => Output.Contains("has an user logout: carol")));
         }

@@ -40,11 +40,11 @@ namespace P2P.Tests
         }
 
         /// <summary>
-        /// Types "exit" and answers the exit code
+        /// Types the line that ends the program and answers its exit code
         /// </summary>
-        public int Exit()
+        public int Exit(string line)
         {
-            Type("exit");
+            Type(line);
             Assert.True(Process.WaitForExit(10000));
             Process.WaitForExit();
             return Process.ExitCode;

@@ -22,9 +22,7 @@ namespace P2P.Tests
                 IPEndPoint remoteEP = null;
                 Assert.IsType<UserListAckPacket>(UtilityHelper.Deserialize(udp.Receive(ref remoteEP)));
 
-                server.Type("");
-                Assert.True(server.Process.WaitForExit(10000));
-                server.Process.WaitForExit();
+                Assert.Equal(0, server.Exit(""));
                 Assert.Contains("Stop OK.", server.Output);
             }
         }
