@@ -2,7 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using P2P.Client;
+using P2P.Common;
+using P2P.Common.Packet;
 using P2P.Server;
 using Xunit;
 
@@ -79,6 +83,20 @@ namespace P2P.Tests
         }
 
         [Fact]
+        public void LoginAgainAfterARestartReplacesTheUser()
+        {
+            var alice = Login("alice");
+            Login("bob").Dispose();
+            Login("bob");
+
+            alice.PaserCommand("send bob hi");
+            alice.PaserCommand("getu");
+
+            Assert.Contains("Send OK!", Output);
+            Assert.Contains("Have 2 Users Logined.", Output);
+        }
+
+        [Fact]
         public void SendPassesTheTextAsTypedPeerToPeer()
         {
             var alice = Login("alice");
@@ -88,6 +106,28 @@ namespace P2P.Tests
 
             Assert.Contains("127.0.0.1(alice) wants to p2p bob", Output);
             Assert.Contains("Receive a message: hello  world" + Environment.NewLine, Output);
+            Assert.Contains("Send OK!", Output);
+        }
+
+        [Fact]
+        public void StrayPacketsLeaveTheReceiverListening()
+        {
+            var alice = Login("alice");
+            Login("bob");
+            using (var udp = new UdpClient())
+            {
+                var punch = UtilityHelper.Serialize(new P2PConnectionPacket("dave", "bob"));
+                udp.Send(punch, punch.Length, "127.0.0.1", SystemConfig.SRV_PORT);
+                var request = UtilityHelper.Serialize(new UserListPacket());
+                udp.Send(request, request.Length, "127.0.0.1", SystemConfig.SRV_PORT);
+                udp.Client.ReceiveTimeout = 5000;
+                IPEndPoint remoteEP = null;
+                var users = ((UserListAckPacket)UtilityHelper.Deserialize(udp.Receive(ref remoteEP))).Users;
+                udp.Send(new byte[] { 1, 2, 3 }, 3, users.Single(c => c.UserName == "bob").RemoteEndPoint);
+            }
+
+            alice.PaserCommand("send bob hi");
+
             Assert.Contains("Send OK!", Output);
         }
 
@@ -106,7 +146,7 @@ namespace P2P.Tests
         }
 
         [Fact]
-        public void SendfileWritesTheFileAsPathTmp()
+        public void SendfileWritesTheFileAsNameTmpInTheReceiversFolder()
         {
             var alice = Login("alice");
             Login("bob");
@@ -122,11 +162,13 @@ namespace P2P.Tests
                 alice.PaserCommand("sendfile bob " + path);
 
                 Assert.Contains("Send File OK!", Output);
-                Assert.Equal(data, File.ReadAllBytes(path + ".tmp"));
+                Assert.Equal(data, File.ReadAllBytes("my notes.bin.tmp"));
+                Assert.False(File.Exists(path + ".tmp"));
             }
             finally
             {
                 Directory.Delete(dir, true);
+                File.Delete("my notes.bin.tmp");
             }
         }
 

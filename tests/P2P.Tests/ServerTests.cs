@@ -9,13 +9,14 @@ namespace P2P.Tests
     public class ServerTests
     {
         [Fact]
-        public void ServerAnswersOnItsPortAndStopsOnEnter()
+        public void ServerAnswersOnItsPortPastAStrayPacketAndStopsOnEnter()
         {
             using (var server = new ProgramRun("P2PServer.exe"))
             using (var udp = new UdpClient())
             {
                 Assert.True(ProgramRun.Until(() => server.Output.Contains("P2P Server started, waiting client connect...")));
 
+                udp.Send(new byte[] { 1, 2, 3 }, 3, "127.0.0.1", SystemConfig.SRV_PORT);
                 var request = UtilityHelper.Serialize(new UserListPacket());
                 udp.Send(request, request.Length, "127.0.0.1", SystemConfig.SRV_PORT);
                 udp.Client.ReceiveTimeout = 5000;

@@ -76,6 +76,7 @@ namespace P2P.Server
 
             lock(this)
             {
+                userList.RemoveAll(c => c.UserName == client.UserName);
                 userList.Add(client);
             }
 
@@ -146,27 +147,33 @@ namespace P2P.Server
         {
             while (true)
             {
-                IPEndPoint remoteEP = null;
-                byte[] buffer = server.Receive(ref remoteEP);
-                Packet packet = (Packet)UtilityHelper.Deserialize(buffer);
-
-                switch (packet.GetCommandType())
+                try
                 {
-                    case Command.MSG_USERLOGIN:
-                        ProcUserLoginMsg(packet, remoteEP);
-                        break;
-                    case Command.MSG_GETUSERLIST:
-                        ProcGetUserListMsg(packet, remoteEP);
-                        break;
-                    case Command.MSG_P2PCONNECT:
-                        ProcP2PConnectMsg(packet, remoteEP);
-                        break;
-                    case Command.MSG_USERLOGOUT:
-                        ProcUserLogoutMsg(packet, remoteEP);
-                        break;
-                    case Command.MSG_USERACTIVEQUERY:
-                        ProcUserActiveQueryMsg(packet, remoteEP);
-                        break;
+                    IPEndPoint remoteEP = null;
+                    byte[] buffer = server.Receive(ref remoteEP);
+                    Packet packet = (Packet)UtilityHelper.Deserialize(buffer);
+
+                    switch (packet.GetCommandType())
+                    {
+                        case Command.MSG_USERLOGIN:
+                            ProcUserLoginMsg(packet, remoteEP);
+                            break;
+                        case Command.MSG_GETUSERLIST:
+                            ProcGetUserListMsg(packet, remoteEP);
+                            break;
+                        case Command.MSG_P2PCONNECT:
+                            ProcP2PConnectMsg(packet, remoteEP);
+                            break;
+                        case Command.MSG_USERLOGOUT:
+                            ProcUserLogoutMsg(packet, remoteEP);
+                            break;
+                        case Command.MSG_USERACTIVEQUERY:
+                            ProcUserActiveQueryMsg(packet, remoteEP);
+                            break;
+                    }
+                }
+                catch
+                {
                 }
             }
         }

@@ -257,6 +257,8 @@ namespace P2P.Client
         {
             while (true)
             {
+                try
+                {
                 var buffer = client.Receive(ref remotePoint);
                 var packet = UtilityHelper.Deserialize(buffer) as Packet;
 
@@ -342,7 +344,7 @@ namespace P2P.Client
                         {
                             var list = packets[p2Msg.CLSD].OrderBy(c => c.SeqID).ToList();
 
-                            var fileStream = new FileStream(p2Msg.FileName + ".tmp", FileMode.Create, FileAccess.ReadWrite);
+                            var fileStream = new FileStream(Path.GetFileName(p2Msg.FileName) + ".tmp", FileMode.Create, FileAccess.ReadWrite);
 
                             foreach (var item in list)
                             {
@@ -385,6 +387,10 @@ namespace P2P.Client
                     var user = userList.SingleOrDefault(c => c.UserName == (packet as P2PPurchHoleAckPacket).ToUserName);
                     user.P2PAddress = user.RemoteEndPoint;
                 }
+                }
+                catch
+                {
+                }
 
                 Thread.Sleep(100);
             }
@@ -406,8 +412,9 @@ namespace P2P.Client
         private void ProcP2PPurchHoleMsg(Packet packet, IPEndPoint remoteEP)
         {
             var purchReqMsg = (P2PPurchHolePacket)packet;
-            var reqClient = userList.Single(c => c.UserName == purchReqMsg.ToUserName);
-            var srcClient = userList.Single(c => c.UserName == purchReqMsg.UserName);
+            var reqClient = userList.SingleOrDefault(c => c.UserName == purchReqMsg.ToUserName);
+            var srcClient = userList.SingleOrDefault(c => c.UserName == purchReqMsg.UserName);
+            if (reqClient == null || srcClient == null) return;
             reqClient.P2PAddress = reqClient.RemoteEndPoint;
 
             printf("Set P2P Address for {0}->[{1}]", srcClient.UserName, reqClient.P2PAddress.ToString());
