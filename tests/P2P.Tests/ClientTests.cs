@@ -53,7 +53,7 @@ namespace P2P.Tests
 
         private ProgramRun LoginProgram(string userName)
         {
-            var run = new ProgramRun("Client.exe");
+            var run = new ProgramRun("P2P.Client.exe");
             run.Type("127.0.0.1");
             run.Type(userName);
             Assert.True(ProgramRun.Until(() => run.Output.Contains("Login P2P Server Success!")));

@@ -11,7 +11,7 @@ namespace P2P.Tests
         [Fact]
         public void ServerAnswersOnItsPortPastAStrayPacketAndStopsOnEnter()
         {
-            using (var server = new ProgramRun("P2PServer.exe"))
+            using (var server = new ProgramRun("P2P.Server.exe"))
             using (var udp = new UdpClient())
             {
                 Assert.True(ProgramRun.Until(() => server.Output.Contains("P2P Server started, waiting client connect...")));
