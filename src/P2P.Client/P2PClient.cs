@@ -40,7 +40,7 @@ namespace P2P.Client
         {
             ReceivedACK = false;
             remotePoint = new IPEndPoint(IPAddress.Any, 0);
-            hostPoint = new IPEndPoint(IPAddress.Parse(serverIP), 2280);
+            hostPoint = new IPEndPoint(IPAddress.Parse(serverIP), SystemConfig.SRV_PORT);
             client = new UdpClient();
             userList = new List<PeerEntity>();
 

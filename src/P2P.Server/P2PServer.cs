@@ -29,7 +29,7 @@ namespace P2P.Server
            
             try  
             {
-                server = new UdpClient(2280);
+                server = new UdpClient(SystemConfig.SRV_PORT);
                 
                 serverThread.Start();
                 printf("P2P Server started, waiting client connect...");
