@@ -158,7 +158,7 @@ namespace P2P.Client
                             var p2Packet = new MassTextPacket();
                             p2Packet.SeqID = 0;
                             p2Packet.SeqCount = (int)Math.Ceiling((decimal)bytes.Length / (decimal)MAXBUFFERSIZE);
-                            p2Packet.CLSD = p2Packet.GetHashCode();
+                            p2Packet.PacketID = p2Packet.GetHashCode();
                             long position = 0;
 
                             long transpage = bytes.Length < MAXBUFFERSIZE ? bytes.Length : MAXBUFFERSIZE;
@@ -193,7 +193,7 @@ namespace P2P.Client
 
                         filePacket.SeqID = 0;
                         filePacket.SeqCount = (int)Math.Ceiling((decimal)fs.Length / (decimal)MAXBUFFERSIZE);
-                        filePacket.CLSD = filePacket.GetHashCode();
+                        filePacket.PacketID = filePacket.GetHashCode();
 
                         long position = 0;
 
@@ -298,15 +298,15 @@ namespace P2P.Client
                     {
 
                     var p2Msg = (MassTextPacket)packet;
-                    if (packets.ContainsKey(p2Msg.CLSD))
-                        packets[p2Msg.CLSD].Add(p2Msg);
+                    if (packets.ContainsKey(p2Msg.PacketID))
+                        packets[p2Msg.PacketID].Add(p2Msg);
                     else
-                        packets.Add(p2Msg.CLSD, new List<MassTextPacket> { p2Msg });
+                        packets.Add(p2Msg.PacketID, new List<MassTextPacket> { p2Msg });
 
-                    printf("PacketID:{0}--SeqNo:{1}--progress:{2}%", p2Msg.CLSD, p2Msg.SeqID, (int)(Math.Round((decimal)packets[p2Msg.CLSD].Count / (decimal)p2Msg.SeqCount, 2) * 100));
-                    if (p2Msg.SeqCount == packets[p2Msg.CLSD].Count)
+                    printf("PacketID:{0}--SeqNo:{1}--progress:{2}%", p2Msg.PacketID, p2Msg.SeqID, (int)(Math.Round((decimal)packets[p2Msg.PacketID].Count / (decimal)p2Msg.SeqCount, 2) * 100));
+                    if (p2Msg.SeqCount == packets[p2Msg.PacketID].Count)
                     {
-                        var list = packets[p2Msg.CLSD].OrderBy(c => c.SeqID).ToList();
+                        var list = packets[p2Msg.PacketID].OrderBy(c => c.SeqID).ToList();
                         List<byte> bytes = new List<byte>();
                         foreach (var item in list)
                         {
@@ -334,15 +334,15 @@ namespace P2P.Client
                     lock (this)
                     {
                         var p2Msg = (FileStreamPacket)packet;
-                        if (packets.ContainsKey(p2Msg.CLSD))
-                            packets[p2Msg.CLSD].Add(p2Msg);
+                        if (packets.ContainsKey(p2Msg.PacketID))
+                            packets[p2Msg.PacketID].Add(p2Msg);
                         else
-                            packets.Add(p2Msg.CLSD, new List<MassTextPacket> { p2Msg });
+                            packets.Add(p2Msg.PacketID, new List<MassTextPacket> { p2Msg });
 
-                        printf("PacketID:{0}--SeqNo:{1}--progress:{2}%", p2Msg.CLSD, p2Msg.SeqID, (int)(Math.Round((decimal)packets[p2Msg.CLSD].Count / (decimal)p2Msg.SeqCount, 2) * 100));
-                        if (p2Msg.SeqCount == packets[p2Msg.CLSD].Count)
+                        printf("PacketID:{0}--SeqNo:{1}--progress:{2}%", p2Msg.PacketID, p2Msg.SeqID, (int)(Math.Round((decimal)packets[p2Msg.PacketID].Count / (decimal)p2Msg.SeqCount, 2) * 100));
+                        if (p2Msg.SeqCount == packets[p2Msg.PacketID].Count)
                         {
-                            var list = packets[p2Msg.CLSD].OrderBy(c => c.SeqID).ToList();
+                            var list = packets[p2Msg.PacketID].OrderBy(c => c.SeqID).ToList();
 
                             var fileStream = new FileStream(Path.GetFileName(p2Msg.FileName) + ".tmp", FileMode.Create, FileAccess.ReadWrite);
 
@@ -357,7 +357,7 @@ namespace P2P.Client
 
                             printf("Receive a file: {0}",p2Msg.FileName);
 
-                            packets[p2Msg.CLSD].Clear();
+                            packets[p2Msg.PacketID].Clear();
 
 
                             //response ack message

@@ -15,7 +15,7 @@ namespace P2P.Common.Packet
 
         private int seqCount = 0;
 
-        private int _CLSD = 0;
+        private int packetID = 0;
 
         /// <summary>
         /// Sequence id of a massive text message
@@ -37,12 +37,12 @@ namespace P2P.Common.Packet
         }
 
         /// <summary>
-        /// Configuration Loss Slot Degree, Let CLSD <= 0 Disable Slot
+        /// ID shared by all the segments of one message
         /// </summary>
-        public int CLSD
+        public int PacketID
         {
-            get { return _CLSD; }
-            set { _CLSD = value; }
+            get { return packetID; }
+            set { packetID = value; }
         }
 
         public MassTextPacket()
