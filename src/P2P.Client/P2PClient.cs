@@ -276,7 +276,7 @@ namespace P2P.Client
 
                 else if (packet.GetType() == (typeof(UserLoginAckPacket)))
                 {
-                    ProcUserLogAckMsg(packet);
+                    ProcUserLoginAckMsg(packet);
                 }
 
                 else if (packet.GetType() == (typeof(TextPacket)))
@@ -396,7 +396,7 @@ namespace P2P.Client
             }
         }
 
-        private void ProcUserLogAckMsg(Packet packet)
+        private void ProcUserLoginAckMsg(Packet packet)
         {
             bLogin = true;
 
@@ -429,7 +429,7 @@ namespace P2P.Client
         }
 #endregion
 
-        public void PaserCommand(string cmdstring)
+        public void ParseCommand(string cmdstring)
         {
             cmdstring = cmdstring.Trim();
             string[] cmd = cmdstring.Split(' ');

@@ -20,7 +20,7 @@ namespace P2P.Client
             {
                 string messageStr = Console.ReadLine();
 
-                client.PaserCommand(messageStr);
+                client.ParseCommand(messageStr);
             }
         }
     }

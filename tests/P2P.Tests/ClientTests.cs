@@ -76,7 +76,7 @@ namespace P2P.Tests
             var alice = Login("alice");
             Login("bob");
 
-            alice.PaserCommand("getu");
+            alice.ParseCommand("getu");
 
             Assert.Contains("Have 2 Users Logined.", Output);
             Assert.Contains("Username: bob, IP:127.0.0.1", Output);
@@ -89,8 +89,8 @@ namespace P2P.Tests
             Login("bob").Dispose();
             Login("bob");
 
-            alice.PaserCommand("send bob hi");
-            alice.PaserCommand("getu");
+            alice.ParseCommand("send bob hi");
+            alice.ParseCommand("getu");
 
             Assert.Contains("Send OK!", Output);
             Assert.Contains("Have 2 Users Logined.", Output);
@@ -102,7 +102,7 @@ namespace P2P.Tests
             var alice = Login("alice");
             Login("bob");
 
-            alice.PaserCommand("send bob hello  world");
+            alice.ParseCommand("send bob hello  world");
 
             Assert.Contains("127.0.0.1(alice) wants to p2p bob", Output);
             Assert.Contains("Receive a message: hello  world" + Environment.NewLine, Output);
@@ -126,7 +126,7 @@ namespace P2P.Tests
                 udp.Send(new byte[] { 1, 2, 3 }, 3, users.Single(c => c.UserName == "bob").RemoteEndPoint);
             }
 
-            alice.PaserCommand("send bob hi");
+            alice.ParseCommand("send bob hi");
 
             Assert.Contains("Send OK!", Output);
         }
@@ -138,7 +138,7 @@ namespace P2P.Tests
             Login("bob");
             string text = string.Concat(Enumerable.Range(0, 9000).Select(i => (i % 10) + "abcd"));
 
-            alice.PaserCommand("send bob " + text);
+            alice.ParseCommand("send bob " + text);
 
             Assert.Contains("--SeqNo:2--", Output);
             Assert.Contains("Receive a message: " + text + Environment.NewLine, Output);
@@ -159,7 +159,7 @@ namespace P2P.Tests
             {
                 File.WriteAllBytes(path, data);
 
-                alice.PaserCommand("sendfile bob " + path);
+                alice.ParseCommand("sendfile bob " + path);
 
                 Assert.Contains("Send File OK!", Output);
                 Assert.Equal(data, File.ReadAllBytes("my notes.bin.tmp"));
@@ -177,8 +177,8 @@ namespace P2P.Tests
         {
             var alice = Login("alice");
 
-            alice.PaserCommand("send carol hi");
-            alice.PaserCommand("getu");
+            alice.ParseCommand("send carol hi");
+            alice.ParseCommand("getu");
 
             Assert.Contains("Send Failed!", Output);
             Assert.Contains("Have 1 Users Logined.", Output);
@@ -187,7 +187,7 @@ namespace P2P.Tests
         [Fact]
         public void UnknownCommandIsReported()
         {
-            Login("alice").PaserCommand("bogus 1");
+            Login("alice").ParseCommand("bogus 1");
 
             Assert.Contains("Unknown command bogus 1", Output);
         }
@@ -198,14 +198,14 @@ namespace P2P.Tests
             var alice = Login("alice");
             using (var bob = LoginProgram("bob"))
             {
-                alice.PaserCommand("send bob hi");
+                alice.ParseCommand("send bob hi");
                 Assert.True(ProgramRun.Until(() => bob.Output.Contains("Receive a message: hi")));
 
                 Assert.Equal(0, bob.Exit("exit"));
                 Assert.Contains("Port unmapping successed!", bob.Output);
             }
             Assert.True(ProgramRun.Until(() => Output.Contains("has an user logout: bob")));
-            alice.PaserCommand("getu");
+            alice.ParseCommand("getu");
             Assert.Contains("Have 1 Users Logined.", Output);
         }
 

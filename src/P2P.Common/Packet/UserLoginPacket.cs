@@ -18,7 +18,7 @@ namespace P2P.Common.Packet
             set { this.peer = value; }
         }
 
-        public UserLoginPacket(string usernname) : base(usernname)
+        public UserLoginPacket(string username) : base(username)
         {
            
         }
