@@ -378,13 +378,13 @@ namespace P2P.Client
                     ReceivedACK = true;
                 }
 
-                else if (packet.GetType() == (typeof(P2PPurchHolePacket)))
+                else if (packet.GetType() == (typeof(P2PPunchHolePacket)))
                 {
-                    ProcP2PPurchHoleMsg(packet, remotePoint);
+                    ProcP2PPunchHoleMsg(packet, remotePoint);
                 }
-                else if (packet.GetType() == (typeof(P2PPurchHoleAckPacket)))
+                else if (packet.GetType() == (typeof(P2PPunchHoleAckPacket)))
                 {
-                    var user = userList.SingleOrDefault(c => c.UserName == (packet as P2PPurchHoleAckPacket).ToUserName);
+                    var user = userList.SingleOrDefault(c => c.UserName == (packet as P2PPunchHoleAckPacket).ToUserName);
                     user.P2PAddress = user.RemoteEndPoint;
                 }
                 }
@@ -409,11 +409,11 @@ namespace P2P.Client
         }
         }
 
-        private void ProcP2PPurchHoleMsg(Packet packet, IPEndPoint remoteEP)
+        private void ProcP2PPunchHoleMsg(Packet packet, IPEndPoint remoteEP)
         {
-            var purchReqMsg = (P2PPurchHolePacket)packet;
-            var reqClient = userList.SingleOrDefault(c => c.UserName == purchReqMsg.ToUserName);
-            var srcClient = userList.SingleOrDefault(c => c.UserName == purchReqMsg.UserName);
+            var punchReqMsg = (P2PPunchHolePacket)packet;
+            var reqClient = userList.SingleOrDefault(c => c.UserName == punchReqMsg.ToUserName);
+            var srcClient = userList.SingleOrDefault(c => c.UserName == punchReqMsg.UserName);
             if (reqClient == null || srcClient == null) return;
             reqClient.P2PAddress = reqClient.RemoteEndPoint;
 
@@ -422,7 +422,7 @@ namespace P2P.Client
             var result = NAT.AddPortMapping(reqClient.P2PAddress.Port, ProtocolType.Udp, "AddPortMapping");
             if (result) printf("Port mapping successed!");
 
-            var ackMsg = new P2PPurchHoleAckPacket(purchReqMsg.UserName, purchReqMsg.ToUserName);
+            var ackMsg = new P2PPunchHoleAckPacket(punchReqMsg.UserName, punchReqMsg.ToUserName);
             var bytes3 = UtilityHelper.Serialize(ackMsg);
 
             client.Send(bytes3, bytes3.Length, srcClient.RemoteEndPoint);

@@ -127,7 +127,7 @@ namespace P2P.Server
                 return;
             }
 
-            P2PPurchHolePacket pkt3 = new P2PPurchHolePacket(transMsg.UserName, peer.UserName);
+            P2PPunchHolePacket pkt3 = new P2PPunchHolePacket(transMsg.UserName, peer.UserName);
             byte[] data = UtilityHelper.Serialize(pkt3);
             server.Send(data, data.Length, peer.RemoteEndPoint);
         }

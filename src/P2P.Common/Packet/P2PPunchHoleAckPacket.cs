@@ -3,9 +3,9 @@ namespace P2P.Common.Packet
     using System;
 
     [Serializable]
-    public class P2PPurchHoleAckPacket : P2PPurchHolePacket
+    public class P2PPunchHoleAckPacket : P2PPunchHolePacket
     {
-        public P2PPurchHoleAckPacket(string fromUser, string toUser)
+        public P2PPunchHoleAckPacket(string fromUser, string toUser)
             : base(fromUser, toUser)
         {
         }

@@ -3,7 +3,7 @@ namespace P2P.Common.Packet
     using System;
 
     [Serializable]
-    public class P2PPurchHolePacket : Packet
+    public class P2PPunchHolePacket : Packet
     {
         private string toUserName;
 
@@ -13,7 +13,7 @@ namespace P2P.Common.Packet
             set { this.toUserName = value; }
         }
 
-        public P2PPurchHolePacket(string fromUsername, string toUserName)
+        public P2PPunchHolePacket(string fromUsername, string toUserName)
             : base(fromUsername)
         {
             this.toUserName = toUserName;
