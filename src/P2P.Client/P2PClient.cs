@@ -16,7 +16,7 @@ namespace P2P.Client
         const int MAXRETRY = 10;
         const long MAXBUFFERSIZE = 40280;
 
-        AutoResetEvent handle1 = new AutoResetEvent(false);
+        AutoResetEvent fileSentEvent = new AutoResetEvent(false);
 
         private UdpClient client;
 
@@ -155,10 +155,10 @@ namespace P2P.Client
                         var bytes = UtilityHelper.Serialize(p);
                         if (bytes.Length > MAXBUFFERSIZE)
                         {
-                            var p2Packet = new MassTextPacket();
-                            p2Packet.SeqID = 0;
-                            p2Packet.SeqCount = (int)Math.Ceiling((decimal)bytes.Length / (decimal)MAXBUFFERSIZE);
-                            p2Packet.PacketID = p2Packet.GetHashCode();
+                            var massPacket = new MassTextPacket();
+                            massPacket.SeqID = 0;
+                            massPacket.SeqCount = (int)Math.Ceiling((decimal)bytes.Length / (decimal)MAXBUFFERSIZE);
+                            massPacket.PacketID = massPacket.GetHashCode();
                             long position = 0;
 
                             long transpage = bytes.Length < MAXBUFFERSIZE ? bytes.Length : MAXBUFFERSIZE;
@@ -172,11 +172,11 @@ namespace P2P.Client
 
                                 transpage = position + MAXBUFFERSIZE < bytes.Length ? MAXBUFFERSIZE : bytes.Length - position;
 
-                                p2Packet.SeqID = p2Packet.SeqID + 1;
-                                p2Packet.Message = Convert.ToBase64String(sendBytes);
-                                var p2bytes = UtilityHelper.Serialize(p2Packet);
+                                massPacket.SeqID = massPacket.SeqID + 1;
+                                massPacket.Message = Convert.ToBase64String(sendBytes);
+                                var segmentBytes = UtilityHelper.Serialize(massPacket);
 
-                                client.Send(p2bytes, p2bytes.Length, reqUser.P2PAddress);
+                                client.Send(segmentBytes, segmentBytes.Length, reqUser.P2PAddress);
 
                                 System.Threading.Thread.Sleep(100);
                             }
@@ -189,7 +189,7 @@ namespace P2P.Client
                         var filePacket = packet as FileStreamPacket;
 
                         FileStream fs = new FileStream(filePacket.FileName, FileMode.Open, FileAccess.Read, FileShare.Read);
-                        handle1.Reset();
+                        fileSentEvent.Reset();
 
                         filePacket.SeqID = 0;
                         filePacket.SeqCount = (int)Math.Ceiling((decimal)fs.Length / (decimal)MAXBUFFERSIZE);
@@ -210,14 +210,14 @@ namespace P2P.Client
 
                             filePacket.SeqID = filePacket.SeqID + 1;
                             filePacket.Message = Convert.ToBase64String(bytes);
-                            var p2bytes = UtilityHelper.Serialize(filePacket);
+                            var segmentBytes = UtilityHelper.Serialize(filePacket);
 
-                            client.Send(p2bytes, p2bytes.Length, reqUser.P2PAddress);
+                            client.Send(segmentBytes, segmentBytes.Length, reqUser.P2PAddress);
 
                             System.Threading.Thread.Sleep(300);
                         }
 
-                        handle1.Set();
+                        fileSentEvent.Set();
                     }
 
 
@@ -234,9 +234,9 @@ namespace P2P.Client
                 }
 
                 //try again. send connection request to server again.
-                var packet2 = new P2PConnectionPacket(UserName, toUserName);
-                var bytes2 = UtilityHelper.Serialize(packet2);
-                client.Send(bytes2, bytes2.Length, hostPoint);
+                var connectPacket = new P2PConnectionPacket(UserName, toUserName);
+                var connectBytes = UtilityHelper.Serialize(connectPacket);
+                client.Send(connectBytes, connectBytes.Length, hostPoint);
 
                 //wait target's reply
                 for (int j = 0; j < MAXRETRY; ++j)
@@ -288,9 +288,9 @@ namespace P2P.Client
                     //response ack message
                     var response = new P2PAckPacket();
                     
-                    var bytes2 = UtilityHelper.Serialize(response);
+                    var ackBytes = UtilityHelper.Serialize(response);
 
-                    client.Send(bytes2, bytes2.Length, remotePoint);
+                    client.Send(ackBytes, ackBytes.Length, remotePoint);
                 }
                 else if (packet.GetType() == (typeof(MassTextPacket)))
                 {
@@ -314,14 +314,14 @@ namespace P2P.Client
                             bytes.AddRange(bts);
                         }
 
-                        var p3 = UtilityHelper.Deserialize(bytes.ToArray()) as TextPacket;
-                        printf("Receive a message: {0}", p3.Message);
+                        var textPacket = UtilityHelper.Deserialize(bytes.ToArray()) as TextPacket;
+                        printf("Receive a message: {0}", textPacket.Message);
                         //response ack message
                         var response = new P2PAckPacket();
 
-                        var bytes2 = UtilityHelper.Serialize(response);
+                        var ackBytes = UtilityHelper.Serialize(response);
 
-                        client.Send(bytes2, bytes2.Length, remotePoint);
+                        client.Send(ackBytes, ackBytes.Length, remotePoint);
 
                     }
 
@@ -363,9 +363,9 @@ namespace P2P.Client
                             //response ack message
                             var response = new P2PAckPacket();
 
-                            var bytes2 = UtilityHelper.Serialize(response);
+                            var ackBytes = UtilityHelper.Serialize(response);
 
-                            client.Send(bytes2, bytes2.Length, remotePoint);
+                            client.Send(ackBytes, ackBytes.Length, remotePoint);
 
                         }
 
@@ -423,9 +423,9 @@ namespace P2P.Client
             if (result) printf("Port mapping successed!");
 
             var ackMsg = new P2PPunchHoleAckPacket(punchReqMsg.UserName, punchReqMsg.ToUserName);
-            var bytes3 = UtilityHelper.Serialize(ackMsg);
+            var ackBytes = UtilityHelper.Serialize(ackMsg);
 
-            client.Send(bytes3, bytes3.Length, srcClient.RemoteEndPoint);
+            client.Send(ackBytes, ackBytes.Length, srcClient.RemoteEndPoint);
         }
 #endregion
 

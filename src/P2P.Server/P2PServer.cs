@@ -127,8 +127,8 @@ namespace P2P.Server
                 return;
             }
 
-            P2PPunchHolePacket pkt3 = new P2PPunchHolePacket(transMsg.UserName, peer.UserName);
-            byte[] data = UtilityHelper.Serialize(pkt3);
+            P2PPunchHolePacket pkt = new P2PPunchHolePacket(transMsg.UserName, peer.UserName);
+            byte[] data = UtilityHelper.Serialize(pkt);
             server.Send(data, data.Length, peer.RemoteEndPoint);
         }
 
