@@ -157,7 +157,7 @@ namespace P2P.Client
                         {
                             var massPacket = new MassTextPacket();
                             massPacket.SeqID = 0;
-                            massPacket.SeqCount = (int)Math.Ceiling((decimal)bytes.Length / (decimal)MAXBUFFERSIZE);
+                            massPacket.SeqCount = (int)Math.Ceiling((decimal)bytes.Length / MAXBUFFERSIZE);
                             massPacket.PacketID = massPacket.GetHashCode();
                             long position = 0;
 
@@ -192,7 +192,7 @@ namespace P2P.Client
                         fileSentEvent.Reset();
 
                         filePacket.SeqID = 0;
-                        filePacket.SeqCount = (int)Math.Ceiling((decimal)fs.Length / (decimal)MAXBUFFERSIZE);
+                        filePacket.SeqCount = (int)Math.Ceiling((decimal)fs.Length / MAXBUFFERSIZE);
                         filePacket.PacketID = filePacket.GetHashCode();
 
                         long position = 0;
@@ -303,7 +303,7 @@ namespace P2P.Client
                     else
                         packets.Add(p2Msg.PacketID, new List<MassTextPacket> { p2Msg });
 
-                    printf("PacketID:{0}--SeqNo:{1}--progress:{2}%", p2Msg.PacketID, p2Msg.SeqID, (int)(Math.Round((decimal)packets[p2Msg.PacketID].Count / (decimal)p2Msg.SeqCount, 2) * 100));
+                    printf("PacketID:{0}--SeqNo:{1}--progress:{2}%", p2Msg.PacketID, p2Msg.SeqID, (int)(Math.Round((decimal)packets[p2Msg.PacketID].Count / p2Msg.SeqCount, 2) * 100));
                     if (p2Msg.SeqCount == packets[p2Msg.PacketID].Count)
                     {
                         var list = packets[p2Msg.PacketID].OrderBy(c => c.SeqID).ToList();
@@ -339,7 +339,7 @@ namespace P2P.Client
                         else
                             packets.Add(p2Msg.PacketID, new List<MassTextPacket> { p2Msg });
 
-                        printf("PacketID:{0}--SeqNo:{1}--progress:{2}%", p2Msg.PacketID, p2Msg.SeqID, (int)(Math.Round((decimal)packets[p2Msg.PacketID].Count / (decimal)p2Msg.SeqCount, 2) * 100));
+                        printf("PacketID:{0}--SeqNo:{1}--progress:{2}%", p2Msg.PacketID, p2Msg.SeqID, (int)(Math.Round((decimal)packets[p2Msg.PacketID].Count / p2Msg.SeqCount, 2) * 100));
                         if (p2Msg.SeqCount == packets[p2Msg.PacketID].Count)
                         {
                             var list = packets[p2Msg.PacketID].OrderBy(c => c.SeqID).ToList();
