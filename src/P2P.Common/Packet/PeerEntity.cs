@@ -7,7 +7,7 @@ namespace P2P.Common.Packet
     public class PeerEntity
     {
         private string userName;
-        private IPEndPoint ipAddr = null;
+        private IPEndPoint remoteEndPoint = null;
         private IPEndPoint p2pAddress;
         private double activeTime;
 
@@ -19,8 +19,8 @@ namespace P2P.Common.Packet
 
         public IPEndPoint RemoteEndPoint
         {
-            get { return ipAddr; }
-            set { ipAddr = value; }
+            get { return remoteEndPoint; }
+            set { remoteEndPoint = value; }
         }
 
         public IPEndPoint P2PAddress
